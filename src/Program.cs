@@ -69,7 +69,7 @@ namespace Maupdate
             if (args.Length == 0)
             {
                 //克隆并运行
-                if ((Application.ExecutablePath.Split('\\').Last()) != "Maupdate_t.exe")
+                if (Path.GetFileName(Application.ExecutablePath) != "Maupdate_t.exe")
                 {
                     try
                     {

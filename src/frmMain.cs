@@ -400,7 +400,7 @@ namespace Maupdate
             if (!File.Exists(Application.StartupPath + "\\vcredist_x86.exe"))
                 updateJson("http://updates.example/file/vc.json", true);
             actionBreak = true;
-            Process temp = Process.Start(Application.StartupPath + "\\vcredist_x86", "/qb");
+            Process temp = Process.Start(Application.StartupPath + "\\vcredist_x86.exe", "/qb");
             updateStatus("Installing……");
             while (!temp.WaitForExit(1000))
             {
@@ -484,7 +484,7 @@ namespace Maupdate
         {
             try
             {
-                string root = Path.GetFullPath(baseDir).TrimEnd('\\') + "\\";
+                string root = Path.GetFullPath(baseDir).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
                 string full = Path.GetFullPath(Path.Combine(root, name));
                 return full.StartsWith(root, StringComparison.OrdinalIgnoreCase);
             }
