@@ -84,7 +84,7 @@ namespace Maupdate
                 string[] subkeyNames = root.OpenSubKey(subkey, true).GetSubKeyNames();//获取想要判断的子项 
                 foreach (string keyName in subkeyNames)//遍历循环每个子项 
                 {
-                    if (keyName == name)//判断如果子项的名称和你要判断的一致就返回真（存在该子项） 
+                    if (string.Equals(keyName, name, StringComparison.OrdinalIgnoreCase))//判断如果子项的名称和你要判断的一致就返回真（存在该子项） 
                     {
                         result = true;
                         return result;
@@ -419,7 +419,7 @@ namespace Maupdate
         public void update()
         {
             staticfile();
-            if (!File.Exists(Application.StartupPath + "\\malody.exe"))
+            if (!File.Exists(Application.StartupPath + "\\Malody.exe"))
                 updateJson(madownloadjson);
             else
                 updateJson(maupdatejson);
