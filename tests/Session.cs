@@ -109,7 +109,8 @@ namespace Maupdate.Tests
         {
             string window = Window(name);
             if (window != null)
-                Xdotool("mousemove --window " + window + " " + x + " " + y + " click 1");
+                // The second move makes a motion event even where the pointer already was.
+                Xdotool("mousemove --window " + window + " " + x + " " + y + " mousemove_relative 1 1 click 1");
             return window != null;
         }
 
