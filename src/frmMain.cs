@@ -224,6 +224,7 @@ namespace Maupdate
         {
             try
             {
+                actionBreak = true;
                 Process.Start(Application.StartupPath + "\\Maupdate.exe", "clear");
                 Process.Start(Application.StartupPath + "\\Malody.exe");
                 Process.GetProcessesByName("Maupdate_t.exe").All(p => { p.Kill(); return true; });

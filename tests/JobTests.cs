@@ -32,6 +32,18 @@ namespace Maupdate.Tests
         }
 
         [Fact]
+        public void StartButtonStartsTheGameOnceAndEnds()
+        {
+            using (Session s = new Session())
+            {
+                s.Start("m");
+                Assert.True(Session.ClickDuringCountdown("Start"));
+                Assert.True(Session.WaitFor(() => !s.Running));
+                Assert.Equal("Malody.exe \n", s.StandinLog);
+            }
+        }
+
+        [Fact]
         public void StaticFilesAreFetchedAgainOnlyWhenTheirHashChanges()
         {
             using (Session s = new Session())
