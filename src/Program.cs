@@ -83,7 +83,7 @@ namespace Maupdate
                         // File.Copy here does not overwrite, so it needs the old copy removed
                         // above.
                         File.Copy(Application.ExecutablePath, Application.StartupPath + "\\Maupdate_t.exe");
-                        Process.Start(Application.StartupPath + "\\Maupdate_t.exe");
+                        Process.Start(Path.Combine(Application.StartupPath, "Maupdate_t.exe"));
                         Application.Exit();
                     }
                     catch (Exception e)

@@ -32,6 +32,20 @@ namespace Maupdate.Tests
         }
 
         [Fact]
+        public void NewerUpdaterInTheListReplacesItselfAndEnds()
+        {
+            using (Session s = new Session())
+            {
+                string newer = Path.Combine(s.Release, "madownload", "Maupdate.exe");
+                File.Copy(s.Installed("Maupdate.exe"), newer);
+                File.AppendAllText(newer, "\n");
+                s.RunToGame("");
+                Assert.Equal(Session.Md5(newer), Session.Md5(s.Installed("Maupdate.exe")));
+                Assert.Equal("Malody.exe \n", s.StandinLog);
+            }
+        }
+
+        [Fact]
         public void StartButtonStartsTheGameOnceAndEnds()
         {
             using (Session s = new Session())
