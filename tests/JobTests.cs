@@ -63,14 +63,14 @@ namespace Maupdate.Tests
             using (Session s = new Session())
             {
                 s.RunToGame("m");
-                int before = s.Requests.Count;
+                int before = s.Requests().Length;
                 s.RunToGame("m");
-                Assert.Contains(s.Requests.Skip(before), r => r.Contains("/file/maupdate.json"));
-                Assert.DoesNotContain(s.Requests.Skip(before), r => r.Contains("static.pak"));
+                Assert.Contains(s.Requests(before), r => r.Contains("/file/maupdate.json"));
+                Assert.DoesNotContain(s.Requests(before), r => r.Contains("static.pak"));
                 File.WriteAllText(Path.Combine(s.Release, "mastatic", "static.pak"), "changed");
-                before = s.Requests.Count;
+                before = s.Requests().Length;
                 s.RunToGame("m");
-                Assert.Contains(s.Requests.Skip(before), r => r.Contains("static.pak"));
+                Assert.Contains(s.Requests(before), r => r.Contains("static.pak"));
                 Assert.Equal("changed", File.ReadAllText(s.Installed("static.pak")));
             }
         }
@@ -99,7 +99,7 @@ namespace Maupdate.Tests
                 s.Start("m");
                 Assert.True(Session.Click("OK"));
                 Assert.True(Session.WaitFor(() => s.StandinLog.StartsWith("Malody.exe")));
-                Assert.Contains(s.Requests, r => r.EndsWith(" 404"));
+                Assert.Contains(s.Requests(), r => r.EndsWith(" 404"));
                 Assert.True(File.Exists(s.Installed("data/level.txt")));
             }
         }
@@ -136,11 +136,11 @@ namespace Maupdate.Tests
                 Assert.True(Session.WaitFor(() => !s.Running));
                 Assert.True(s.Served("nadownload.json"));
                 Assert.Equal(Session.Md5(Path.Combine(s.Release, "nadownload", "nw.exe")), Session.Md5(s.Installed("nw.exe")));
-                int before = s.Requests.Count;
+                int before = s.Requests().Length;
                 s.Start("m");
                 Assert.True(Session.ClickDuringCountdown("Download NA"));
-                Assert.True(Session.WaitFor(() => s.Requests.Skip(before).Any(r => r.Contains("naupdate.json"))));
-                Assert.DoesNotContain(s.Requests.Skip(before), r => r.Contains("nadownload"));
+                Assert.True(Session.WaitFor(() => s.Requests(before).Any(r => r.Contains("naupdate.json"))));
+                Assert.DoesNotContain(s.Requests(before), r => r.Contains("nadownload"));
             }
         }
 

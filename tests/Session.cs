@@ -15,20 +15,20 @@ namespace Maupdate.Tests
     class Session : IDisposable
     {
         public readonly string Root = Path.Combine(Path.GetTempPath(), "maupdate-" + Guid.NewGuid().ToString("N"));
-        public readonly List<string> Requests = new List<string>();
+        readonly List<string> requests = new List<string>();
         readonly string bin = AppDomain.CurrentDomain.BaseDirectory;
         readonly int port;
-        readonly Process server;
 
         public Session(bool serve = true)
         {
-            string stubs = bin;
-            while (!Directory.Exists(Path.Combine(stubs, "stubs")))
-                stubs = Path.GetDirectoryName(stubs.TrimEnd('/'));
-            foreach (string dir in Directory.GetDirectories(Path.Combine(stubs, "stubs", "release"), "*", SearchOption.AllDirectories))
-                Directory.CreateDirectory(dir.Replace(Path.Combine(stubs, "stubs", "release"), Release));
-            foreach (string file in Directory.GetFiles(Path.Combine(stubs, "stubs", "release"), "*", SearchOption.AllDirectories))
-                File.Copy(file, file.Replace(Path.Combine(stubs, "stubs", "release"), Release));
+            string top = bin;
+            while (!Directory.Exists(Path.Combine(top, "stubs")))
+                top = Path.GetDirectoryName(top.TrimEnd('/'));
+            string release = Path.Combine(top, "stubs", "release");
+            foreach (string dir in Directory.GetDirectories(release, "*", SearchOption.AllDirectories))
+                Directory.CreateDirectory(dir.Replace(release, Release));
+            foreach (string file in Directory.GetFiles(release, "*", SearchOption.AllDirectories))
+                File.Copy(file, file.Replace(release, Release));
             Directory.CreateDirectory(Path.Combine(Release, "vc"));
             Directory.CreateDirectory(Install);
             Directory.CreateDirectory(Path.Combine(Root, "home"));
@@ -41,8 +41,8 @@ namespace Maupdate.Tests
             free.Stop();
             if (!serve)
                 return;
-            server = Mono(Path.Combine(bin, "UpdateServer.exe"), Release + " " + port, true);
-            server.OutputDataReceived += (s, e) => { if (e.Data != null) lock (Requests) Requests.Add(e.Data); };
+            Process server = Mono(Path.Combine(bin, "UpdateServer.exe"), Release + " " + port, true);
+            server.OutputDataReceived += (s, e) => { if (e.Data != null) lock (requests) requests.Add(e.Data); };
             server.BeginOutputReadLine();
             WaitFor(() => Served("serving"));
         }
@@ -52,7 +52,7 @@ namespace Maupdate.Tests
         public string Installed(string name) { return Path.Combine(Install, name); }
         public string StandinLog { get { return File.Exists(Installed("standin.log")) ? File.ReadAllText(Installed("standin.log")) : ""; } }
 
-        public Process Start(string args = "") { return Mono(Installed("Maupdate.exe"), args, false); }
+        public void Start(string args = "") { Mono(Installed("Maupdate.exe"), args, false); }
 
         // Starts the updater and waits until it has started the game and every process of it ended.
         public void RunToGame(string args)
@@ -73,13 +73,16 @@ namespace Maupdate.Tests
             return Process.Start(info);
         }
 
-        public bool Served(string part) { lock (Requests) return Requests.Any(r => r.Contains(part)); }
+        // The server's request lines from the index-th on.
+        public string[] Requests(int index = 0) { lock (requests) return requests.Skip(index).ToArray(); }
+
+        public bool Served(string part) { return Requests().Any(r => r.Contains(part)); }
 
         public bool Running { get { return Pids(Install).Any(); } }
 
-        public static bool WaitFor(Func<bool> done, int seconds = 30, int pollMs = 100)
+        public static bool WaitFor(Func<bool> done, int seconds = 30)
         {
-            for (Stopwatch sw = Stopwatch.StartNew(); sw.Elapsed.TotalSeconds < seconds; Thread.Sleep(pollMs))
+            for (Stopwatch sw = Stopwatch.StartNew(); sw.Elapsed.TotalSeconds < seconds; Thread.Sleep(100))
                 if (done())
                     return true;
             return false;
@@ -114,13 +117,20 @@ namespace Maupdate.Tests
             return window != null;
         }
 
-        // Waits for the window, clicks it and waits until it is gone.
+        // Waits for the window, clicks it and waits until it is gone; a window that has only
+        // just shown may miss a click, so it is clicked again.
         public static bool Click(string name, int x = 10)
         {
             string window = null;
-            return WaitFor(() => (window = Window(name)) != null)
-                && ClickOnce(name, x)
-                && WaitFor(() => Window(name) != window);
+            if (!WaitFor(() => (window = Window(name)) != null))
+                return false;
+            for (int i = 0; i < 10; i++)
+            {
+                ClickOnce(name, x);
+                if (WaitFor(() => Window(name) != window, 2))
+                    return true;
+            }
+            return false;
         }
 
         // The links are enabled when the update is done, just before the countdown shows.
