@@ -249,7 +249,7 @@ namespace Maupdate
             updatet.Start();
         }
 
-        private void downloadUpdate(string dlUrl, string path, string name,string hash)
+        private bool downloadUpdate(string dlUrl, string path, string name,string hash)
         {
             try
             {
@@ -258,10 +258,12 @@ namespace Maupdate
                 Int64 days = WebResp.ContentLength;
                 if (File.Exists(path+"_")
                     &&(new FileInfo(path + "_")).Length==days
-                    &&dlUrl.Substring(dlUrl.Length-2)=="7z")
+                    &&dlUrl.Substring(dlUrl.Length-2)=="7z"
+                    &&file_md5(path + "_").ToLower()==hash.ToLower())
                 {
+                    WebResp.Close();
                     extract7z(path + "_",hash);
-                    return;
+                    return true;
                 }
                 string sizeStr = (days / 1024).ToString("0");
                 Maximum = (int)days;
@@ -293,6 +295,8 @@ namespace Maupdate
                 }
                 FileStr.Close();
                 downloadStream.Close();
+                if (file_md5(path + "_").ToLower() != hash.ToLower())
+                    throw new InvalidDataException("MD5 mismatch");
                 if (dlUrl.Substring(dlUrl.Length - 2) == "7z")
                 {
                     extract7z(path + "_",hash);
@@ -307,10 +311,12 @@ namespace Maupdate
                     File.Delete(path + "_");
                 }
                 updateStatus("Complete:" + name);
+                return true;
             }
             catch (Exception em)
             {
                 MessageBox.Show("Error(Downloader):" + em.Message);
+                return false;
             }
         }
 
@@ -436,6 +442,8 @@ namespace Maupdate
                 updateStatus("Connecting to server....");
                 UpdateJSON data = (UpdateJSON)json.ReadObject(stream);
                 updateStatus("Searching files...");
+                webClient.Dispose();
+                stream.Close();
                 foreach (UpdateFile item in data.data)
                 {
                     updateStatus(item.name);
@@ -446,9 +454,8 @@ namespace Maupdate
                     {
                         updateStatus(item.name + " Up-to-date!");
                     }
-                    else
+                    else if (downloadUpdate(item.file, DirPath + "\\" + item.name, item.name, item.hash))
                     {
-                        downloadUpdate(item.file, DirPath + "\\" + item.name, item.name, item.hash);
                         if (dex != -1)
                         {
                             Properties.Settings.Default.StaticHashs[dex] = item.hash;
