@@ -59,12 +59,12 @@ namespace Maupdate
                     width = 1;
                 if (width > panel1.Width)
                     width = panel1.Width;
-                pbProgressbar.Width = (int)width;
+                Invoke(new Action(() => pbProgressbar.Width = (int)width));
             }
         }
         public void actionDone()
         {
-            cmdStartMalody.Visible = true;
+            Invoke(new Action(() => cmdStartMalody.Visible = true));
             Application.DoEvents();
             Stopwatch sw = Stopwatch.StartNew();
             sw.Start();
@@ -100,7 +100,7 @@ namespace Maupdate
 
         private void updateStatus(string status)
         {
-            lbUpdateStatus.Text = status;
+            Invoke(new Action(() => lbUpdateStatus.Text = status));
         }
         #endregion
         #region draw bg
@@ -203,11 +203,11 @@ namespace Maupdate
 
         private void lbClose_Click(object sender, EventArgs e)
         {
+            Process.Start(Application.StartupPath + "\\Maupdate.exe","clear");
+            Process.GetProcessesByName("Maupdate_t").All(p => { p.Kill(); return true; });
+            Application.Exit();
             updatet.Abort();
             colddownt.Abort();
-            Process.Start(Application.StartupPath + "\\Maupdate.exe","clear");
-            Process.GetProcessesByName("Maupdate_t.exe").All(p => { p.Kill(); return true; });
-            Application.Exit();
         }
 
         private void lbMin_Click(object sender, EventArgs e)
@@ -227,7 +227,7 @@ namespace Maupdate
                 actionBreak = true;
                 Process.Start(Application.StartupPath + "\\Maupdate.exe", "clear");
                 Process.Start(Application.StartupPath + "\\Malody.exe");
-                Process.GetProcessesByName("Maupdate_t.exe").All(p => { p.Kill(); return true; });
+                Process.GetProcessesByName("Maupdate_t").All(p => { p.Kill(); return true; });
                 Application.Exit();
             }
             catch (Exception em)
@@ -367,6 +367,7 @@ namespace Maupdate
                             Process.Start(Application.StartupPath + "\\Maupdate.exe");
                             Process.GetProcessesByName("Maupdate_t").All(p => { p.Kill(); return true; });
                             Application.Exit();
+                            return;
                         }
                     }
                 }
@@ -390,9 +391,12 @@ namespace Maupdate
                 }
                 updateStatus("");
                 actionBreak = after;
-                cmdInstallvcred.Enabled = true;
-                cmdDownloadNA.Enabled = true;
-                cmdStartMalody.Visible = true;
+                Invoke(new Action(() =>
+                {
+                    cmdInstallvcred.Enabled = true;
+                    cmdDownloadNA.Enabled = true;
+                    cmdStartMalody.Visible = true;
+                }));
                 if (!after)
                     colddownt.Start();
             }

@@ -42,6 +42,12 @@ namespace Maupdate.Tests
                 s.RunToGame("");
                 Assert.Equal(Session.Md5(newer), Session.Md5(s.Installed("Maupdate.exe")));
                 Assert.Equal("Malody.exe \n", s.StandinLog);
+                // Started with m, the old updater ends too once it has started the new one.
+                File.Copy(newer, newer = Path.Combine(s.Release, "maupdate", "Maupdate.exe"));
+                File.AppendAllText(newer, "\n");
+                s.RunToGame("m");
+                Assert.Equal(Session.Md5(newer), Session.Md5(s.Installed("Maupdate.exe")));
+                Assert.Equal("Malody.exe \nMalody.exe \n", s.StandinLog);
             }
         }
 
@@ -199,8 +205,7 @@ namespace Maupdate.Tests
                 Assert.True(Session.WaitFor(() => File.Exists(s.Installed("Maupdate_t.exe"))));
                 // xdotool cannot match the × label's title, so it is clicked beside the _ label.
                 Assert.True(Session.Click("_", 38));
-                // A request cut short by the close shows its error message first.
-                Assert.True(Session.WaitFor(() => !Session.ClickOnce("OK") && !s.Running && !File.Exists(s.Installed("Maupdate_t.exe"))));
+                Assert.True(Session.WaitFor(() => !s.Running && !File.Exists(s.Installed("Maupdate_t.exe"))));
             }
         }
 
