@@ -78,6 +78,19 @@ namespace Maupdate.Tests
                 s.RunToGame("m");
                 Assert.Contains(s.Requests(before), r => r.Contains("static.pak"));
                 Assert.Equal("changed", File.ReadAllText(s.Installed("static.pak")));
+                // A download that does not match the list's MD5 is neither installed nor remembered.
+                File.WriteAllText(Path.Combine(s.Release, "mastatic", "static.pak"), "tampered");
+                File.WriteAllText(Path.Combine(s.Release, "mastatic.json"), "{\"code\":0,\"data\":[{\"hash\":\"" + new string('0', 32)
+                    + "\",\"name\":\"static.pak\",\"file\":\"http://updates.example/file/mastatic/static.pak\"}]}");
+                before = s.Requests().Length;
+                for (int i = 0; i < 2; i++)
+                {
+                    s.Start("m");
+                    Assert.True(Session.Click("OK"));
+                    Assert.True(Session.WaitFor(() => !s.Running));
+                }
+                Assert.Equal(2, s.Requests(before).Count(r => r.Contains("static.pak")));
+                Assert.Equal("changed", File.ReadAllText(s.Installed("static.pak")));
             }
         }
 

@@ -1,6 +1,7 @@
 // Replacement for the update server. Serves a release folder on 127.0.0.1 and answers the
 // proxy-form requests that the updater sends when http_proxy points here:
-//   GET http://<any host>/file/<name>.json   a manifest of the files in <folder>/<name>/
+//   GET http://<any host>/file/<name>.json   <folder>/<name>.json if there is one, else a
+//                                            manifest of the files in <folder>/<name>/
 //   GET http://<any host>/file/<name>/<file> that file
 // Anything else answers 404. One line is printed per request.
 // Usage: UpdateServer.exe <folder> <port>
@@ -71,6 +72,8 @@ namespace UpdateServer
             string folder = Path.Combine(root, name);
             if (name.Contains("..") || !Directory.Exists(folder))
                 return null;
+            if (File.Exists(folder + ".json"))
+                return File.ReadAllBytes(folder + ".json");
             string[] entries = Directory.GetFiles(folder).OrderBy(f => f).Select(f =>
                 "{\"hash\":\"" + Md5(f) + "\",\"name\":\"" + Path.GetFileName(f) +
                 "\",\"file\":\"http://updates.example/file/" + name + "/" + Path.GetFileName(f) + "\"}").ToArray();
