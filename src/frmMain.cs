@@ -81,7 +81,7 @@ namespace Maupdate
             bool result = false;
             try
             {
-                string[] subkeyNames = root.OpenSubKey(subkey, true).GetSubKeyNames();//获取想要判断的子项 
+                string[] subkeyNames = root.OpenSubKey(subkey).GetSubKeyNames();//获取想要判断的子项 
                 foreach (string keyName in subkeyNames)//遍历循环每个子项 
                 {
                     if (string.Equals(keyName, name, StringComparison.OrdinalIgnoreCase))//判断如果子项的名称和你要判断的一致就返回真（存在该子项） 
@@ -188,7 +188,7 @@ namespace Maupdate
             Application.DoEvents();
 
             //vcredist
-            if (IsRegistryExist(Microsoft.Win32.Registry.LocalMachine, @"SOFTWARE\Microsoft\DevDiv\vc\Servicing\12.0", "SP"))
+            if (!IsRegistryExist(Microsoft.Win32.Registry.LocalMachine, @"SOFTWARE\Microsoft\DevDiv\vc\Servicing\12.0", "SP"))
             {
                 if (MessageBox.Show("Install vc_redist2012?", "Ask", MessageBoxButtons.YesNo) == System.Windows.Forms.DialogResult.Yes)
                 {

@@ -5,7 +5,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
-using Microsoft.Win32;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -164,21 +163,12 @@ namespace Maupdate.Tests
         }
 
         [Fact]
-        public void VcRuntimeIsInstalledOnTheQuestionAndOnTheLink()
+        public void VcRuntimeIsInstalledOnTheQuestionWhenItIsMissingAndOnTheLink()
         {
-            const string key = @"SOFTWARE\Microsoft\DevDiv\vc\Servicing\12.0\SP";
-            using (Session s = new Session())
+            using (Session s = new Session(vcRuntime: false))
             {
-                Registry.LocalMachine.CreateSubKey(key).Close();
-                try
-                {
-                    s.Start("m");
-                    Assert.True(Session.Click("Yes"));
-                }
-                finally
-                {
-                    Registry.LocalMachine.DeleteSubKeyTree(key);
-                }
+                s.Start("m");
+                Assert.True(Session.Click("Yes"));
                 Assert.True(Session.WaitFor(() => s.StandinLog.Contains("vcredist_x86.exe /qb")));
                 Assert.True(s.Served("/file/vc/vcredist_x86.exe"));
                 Assert.True(Session.ClickDuringCountdown("Install VC runtime"));

@@ -10,8 +10,9 @@ using System.Threading;
 
 namespace Maupdate.Tests
 {
-    // One try of the updater as a user starts it: a fresh install folder and HOME, the stand-in
-    // update server over a fresh copy of stubs/release, and windows answered through xdotool.
+    // One try of the updater as a user starts it: a fresh install folder, HOME and registry (with
+    // the VC runtime's key unless vcRuntime is false), the stand-in update server over a fresh
+    // copy of stubs/release, and windows answered through xdotool.
     class Session : IDisposable
     {
         public readonly string Root = Path.Combine(Path.GetTempPath(), "maupdate-" + Guid.NewGuid().ToString("N"));
@@ -19,7 +20,7 @@ namespace Maupdate.Tests
         readonly string bin = AppDomain.CurrentDomain.BaseDirectory;
         readonly int port;
 
-        public Session(bool serve = true)
+        public Session(bool serve = true, bool vcRuntime = true)
         {
             string top = bin;
             while (!Directory.Exists(Path.Combine(top, "stubs")))
@@ -32,6 +33,7 @@ namespace Maupdate.Tests
             Directory.CreateDirectory(Path.Combine(Release, "vc"));
             Directory.CreateDirectory(Install);
             Directory.CreateDirectory(Path.Combine(Root, "home"));
+            Directory.CreateDirectory(Path.Combine(Root, "registry", "LocalMachine", vcRuntime ? "software/microsoft/devdiv/vc/servicing/12.0/sp" : ""));
             foreach (string to in new[] { "madownload/Malody.exe", "maupdate/Malody.exe", "vc/vcredist_x86.exe" })
                 File.Copy(Path.Combine(bin, "Standin.exe"), Path.Combine(Release, to));
             File.Copy(Path.Combine(bin, "Maupdate.exe"), Path.Combine(Install, "Maupdate.exe"));
@@ -68,6 +70,7 @@ namespace Maupdate.Tests
             info.UseShellExecute = false;
             info.RedirectStandardOutput = redirect;
             info.EnvironmentVariables["HOME"] = Path.Combine(Root, "home");
+            info.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(Root, "registry");
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
             info.EnvironmentVariables["http_proxy"] = "http://127.0.0.1:" + port;
             return Process.Start(info);
