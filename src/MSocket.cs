@@ -47,11 +47,14 @@ namespace Maupdate
 
         public static void onRecived(IAsyncResult ar)
         {
+            int length = conn.EndReceive(ar);
             CallBackObject = null;
             if (CallBack != null)
             {
-                CallBackObject = CallBack(Encoding.Default.GetString(Buffer));
+                CallBackObject = CallBack(Encoding.Default.GetString(Buffer, 0, length));
             }
+            if (length > 0)
+                conn.BeginReceive(Buffer, 0, Buffer.Length, SocketFlags.None, new AsyncCallback(onRecived), conn);
         }
         public static bool checkMalodyConnectStatus()
         {

@@ -229,9 +229,13 @@ namespace Maupdate.Tests
                     byte[] buffer = new byte[1024];
                     int n = game.GetStream().Read(buffer, 0, buffer.Length);
                     Assert.Matches("^[0-9A-F]{32}\\|play$", Encoding.Default.GetString(buffer, 0, n));
-                    game.GetStream().Write(Encoding.Default.GetBytes("ok"), 0, 2);
-                    Assert.True(replied.WaitOne(5000));
-                    Assert.StartsWith("ok", reply);
+                    foreach (string text in new[] { "ok", "go" })
+                    {
+                        replied.Reset();
+                        game.GetStream().Write(Encoding.Default.GetBytes(text), 0, 2);
+                        Assert.True(replied.WaitOne(5000));
+                        Assert.Equal(text, reply);
+                    }
                 }
             }
             finally
