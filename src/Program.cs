@@ -149,7 +149,7 @@ namespace Maupdate
                                         jsonStr += "{\"hash\":\"" + file_md5(s).ToLower() + "\",\"name\":\"" + Path.GetFileName(s).ToLower() + "\",\"file\":\"http://cn.updates.example/file/" + Path.GetFileName(s).ToLower() + "\"},\n";
                                     }
                                 }
-                                m_streamWriter.Write(jsonStr + "]}");
+                                m_streamWriter.Write(jsonStr.TrimEnd('\n', ',') + "]}");
                                 m_streamWriter.Flush();
                                 // 关闭流
                                 m_streamWriter.Close();

@@ -196,6 +196,8 @@ namespace Maupdate.Tests
                     Assert.Contains("{\"hash\":\"" + Session.Md5(s.Installed(name)) + "\",\"name\":\"" + name.ToLower()
                         + "\",\"file\":\"http://cn.updates.example/file/" + name.ToLower() + "\"}", json);
                 Assert.Equal(4, json.Split(new[] { "\"hash\"" }, System.StringSplitOptions.None).Length - 1);
+                // No comma after the last entry: JSON allows none.
+                Assert.EndsWith("\"}]}", json);
             }
         }
 
