@@ -76,8 +76,8 @@ namespace Maupdate
                         if (File.Exists(Application.StartupPath + "\\Maupdate_t.exe"))
                         {
                             // A running copy holds its executable open, so every Maupdate_t
-                            // process is killed before the file is deleted.
-                            Process.GetProcessesByName("Maupdate_t").All(p => { p.Kill(); return true; });
+                            // process is killed, and its end awaited, before the file is deleted.
+                            Process.GetProcessesByName("Maupdate_t").All(p => { p.Kill(); p.WaitForExit(); return true; });
                             File.Delete(Application.StartupPath + "\\Maupdate_t.exe");
                         }
                         // File.Copy here does not overwrite, so it needs the old copy removed
@@ -107,12 +107,12 @@ namespace Maupdate
                         try
                         {
                             Thread.Sleep(500);
-                            // Loops until the copy is gone: each pass kills it and waits 500 ms
-                            // for it to release the file before the delete is tried again.
+                            // Loops until the copy is gone: each pass kills it, waits for it to end
+                            // and 500 ms more for it to release the file, then deletes it.
                             while (File.Exists(Application.StartupPath + "\\Maupdate_t.exe"))
                             {
                                 Application.DoEvents();
-                                Process.GetProcessesByName("Maupdate_t").All(p => { p.Kill(); return true; });
+                                Process.GetProcessesByName("Maupdate_t").All(p => { p.Kill(); p.WaitForExit(); return true; });
                                 Thread.Sleep(500);
                                 File.Delete(Application.StartupPath + "\\Maupdate_t.exe");
                             }

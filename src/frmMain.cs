@@ -164,6 +164,8 @@ namespace Maupdate
             Pen pen = new Pen(color, 1.0F);
             pen.DashStyle = DashStyle.Solid;
             graphics.DrawPath(pen, path);
+            pen.Dispose();
+            path.Dispose();
         }
         private void ControlsPaint(object sender, PaintEventArgs e)
         {
