@@ -42,10 +42,11 @@ namespace Maupdate.Tests
                 Assert.Equal(Session.Md5(newer), Session.Md5(s.Installed("Maupdate.exe")));
                 Assert.Equal("Malody.exe \n", s.StandinLog);
                 // Started with m, the old updater ends too once it has started the new one.
-                File.Copy(newer, newer = Path.Combine(s.Release, "maupdate", "Maupdate.exe"));
-                File.AppendAllText(newer, "\n");
+                string newest = Path.Combine(s.Release, "maupdate", "Maupdate.exe");
+                File.Copy(newer, newest);
+                File.AppendAllText(newest, "\n");
                 s.RunToGame("m");
-                Assert.Equal(Session.Md5(newer), Session.Md5(s.Installed("Maupdate.exe")));
+                Assert.Equal(Session.Md5(newest), Session.Md5(s.Installed("Maupdate.exe")));
                 Assert.Equal("Malody.exe \nMalody.exe \n", s.StandinLog);
             }
         }
