@@ -257,9 +257,9 @@ namespace Maupdate
             {
                 HttpWebRequest WebReq = (HttpWebRequest)WebRequest.Create(dlUrl);
                 HttpWebResponse WebResp = (HttpWebResponse)WebReq.GetResponse();
-                Int64 days = WebResp.ContentLength;
+                Int64 contentLength = WebResp.ContentLength;
                 if (File.Exists(path+"_")
-                    &&(new FileInfo(path + "_")).Length==days
+                    &&(new FileInfo(path + "_")).Length==contentLength
                     &&dlUrl.Substring(dlUrl.Length-2)=="7z"
                     &&file_md5(path + "_").ToLower()==hash.ToLower())
                 {
@@ -267,25 +267,25 @@ namespace Maupdate
                     extract7z(path + "_",hash);
                     return true;
                 }
-                string sizeStr = (days / 1024).ToString("0");
-                Maximum = (int)days;
+                string sizeStr = (contentLength / 1024).ToString("0");
+                Maximum = (int)contentLength;
                 Stream downloadStream = WebResp.GetResponseStream();
                 if (File.Exists(path + "_"))
                     File.Delete(path + "_");
                 Stream FileStr = new FileStream(path + "_", FileMode.Create);
 
                 long size = 0;
-                byte[] buffer1 = new byte[1024];
+                byte[] buffer = new byte[1024];
                 int t = Environment.TickCount;
                 int delta = 0;
-                int i = downloadStream.Read(buffer1, 0, buffer1.Length);
+                int i = downloadStream.Read(buffer, 0, buffer.Length);
                 int speed = 0;
                 while (i > 0)
                 {
                     size = i + size;
-                    FileStr.Write(buffer1, 0, i);
+                    FileStr.Write(buffer, 0, i);
                     Value = (int)size;
-                    i = downloadStream.Read(buffer1, 0, buffer1.Length);
+                    i = downloadStream.Read(buffer, 0, buffer.Length);
                     if (t > 0 && Environment.TickCount - t > 1000)
                     {
                         speed = ((int)size - delta) / 1000;
@@ -455,16 +455,16 @@ namespace Maupdate
                     updateStatus(item.name);
                     if (!IsUnderFolder(DirPath, item.name))
                         continue;
-                    int dex = Properties.Settings.Default.StaticFiles.IndexOf(item.name);
-                    if ((dex != -1) && (Properties.Settings.Default.StaticHashs[dex] == item.hash))
+                    int index = Properties.Settings.Default.StaticFiles.IndexOf(item.name);
+                    if ((index != -1) && (Properties.Settings.Default.StaticHashs[index] == item.hash))
                     {
                         updateStatus(item.name + " Up-to-date!");
                     }
                     else if (downloadUpdate(item.file, DirPath + "\\" + item.name, item.name, item.hash))
                     {
-                        if (dex != -1)
+                        if (index != -1)
                         {
-                            Properties.Settings.Default.StaticHashs[dex] = item.hash;
+                            Properties.Settings.Default.StaticHashs[index] = item.hash;
                         }
                         else
                         {
