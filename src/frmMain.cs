@@ -53,7 +53,7 @@ namespace Maupdate
             private set
             {
                 _val = value;
-                double ratio = (double)_val / (double)Maximum;
+                double ratio = (double)_val / Maximum;
                 double width = panel1.Width * ratio;
                 if (width == 0)
                     width = 1;
@@ -129,22 +129,20 @@ namespace Maupdate
         {
             if (e.Button == MouseButtons.Left)
             {
-                Label temp = (Label)sender;
-                temp.BackColor = SubItemColor;
+                ((Label)sender).BackColor = SubItemColor;
             }
         }
         private void TabsMouseUp(object sender, MouseEventArgs e)
         {
             if (e.Button == MouseButtons.Left)
             {
-                Label temp = (Label)sender;
-                temp.BackColor = HoverColor;
+                ((Label)sender).BackColor = HoverColor;
             }
         }
-        private void DrawRoundRect(Graphics graphics,Control targer,Color color)
+        private void DrawRoundRect(Graphics graphics,Control target,Color color)
         {
-            float width = float.Parse(targer.Width.ToString()) - 1;
-            float height = float.Parse(targer.Height.ToString()) - 1;
+            float width = target.Width - 1;
+            float height = target.Height - 1;
             PointF[] apts = {
                     new PointF(2, 0),
                     new PointF(width-2, 0),
@@ -413,9 +411,9 @@ namespace Maupdate
             if (!File.Exists(Application.StartupPath + "\\vcredist_x86.exe"))
                 updateJson("http://updates.example/file/vc.json", true);
             actionBreak = true;
-            Process temp = Process.Start(Application.StartupPath + "\\vcredist_x86.exe", "/qb");
+            Process installer = Process.Start(Application.StartupPath + "\\vcredist_x86.exe", "/qb");
             updateStatus("Installing……");
-            while (!temp.WaitForExit(1000))
+            while (!installer.WaitForExit(1000))
             {
                 Program.Sleep(100);
                 updateStatus("Installing……");
