@@ -78,7 +78,6 @@ namespace Maupdate
         }
         public bool IsRegistryExist(Microsoft.Win32.RegistryKey root, string subkey, string name)
         {
-            bool result = false;
             try
             {
                 string[] subkeyNames = root.OpenSubKey(subkey).GetSubKeyNames();//获取想要判断的子项 
@@ -86,11 +85,10 @@ namespace Maupdate
                 {
                     if (string.Equals(keyName, name, StringComparison.OrdinalIgnoreCase))//判断如果子项的名称和你要判断的一致就返回真（存在该子项） 
                     {
-                        result = true;
-                        return result;
+                        return true;
                     }
                 }
-                return result;//否则返回假（不存在该子项） 
+                return false;//否则返回假（不存在该子项） 
             }
             catch
             {
