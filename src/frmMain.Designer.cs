@@ -39,7 +39,7 @@ namespace Maupdate
             this.lbMalody.FlatStyle = System.Windows.Forms.FlatStyle.System;
             this.lbMalody.ForeColor = System.Drawing.Color.Snow;
             this.lbMalody.Name = "lbMalody";
-            this.lbMalody.MouseDown += new System.Windows.Forms.MouseEventHandler(this.FromDrag);
+            this.lbMalody.MouseDown += new System.Windows.Forms.MouseEventHandler(this.FormDrag);
             // 
             // lbClose
             // 
@@ -75,7 +75,7 @@ namespace Maupdate
             this.panel1.Controls.Add(this.pictureBox1);
             resources.ApplyResources(this.panel1, "panel1");
             this.panel1.Name = "panel1";
-            this.panel1.MouseDown += new System.Windows.Forms.MouseEventHandler(this.FromDrag);
+            this.panel1.MouseDown += new System.Windows.Forms.MouseEventHandler(this.FormDrag);
             // 
             // pbProgressbar
             // 
@@ -108,7 +108,7 @@ namespace Maupdate
             resources.ApplyResources(this.pictureBox1, "pictureBox1");
             this.pictureBox1.Name = "pictureBox1";
             this.pictureBox1.TabStop = false;
-            this.pictureBox1.MouseDown += new System.Windows.Forms.MouseEventHandler(this.FromDrag);
+            this.pictureBox1.MouseDown += new System.Windows.Forms.MouseEventHandler(this.FormDrag);
             // 
             // cmdInstallvcred
             // 
@@ -142,7 +142,7 @@ namespace Maupdate
             this.Name = "frmMain";
             this.Load += new System.EventHandler(this.frmMain_Load);
             this.Paint += new System.Windows.Forms.PaintEventHandler(this.frmMain_Paint);
-            this.MouseDown += new System.Windows.Forms.MouseEventHandler(this.FromDrag);
+            this.MouseDown += new System.Windows.Forms.MouseEventHandler(this.FormDrag);
             this.panel1.ResumeLayout(false);
             this.panel1.PerformLayout();
             ((System.ComponentModel.ISupportInitialize)(this.pbProgressbar)).EndInit();

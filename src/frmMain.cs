@@ -169,7 +169,7 @@ namespace Maupdate
         }
         #endregion
 
-        private void FromDrag(object sender, MouseEventArgs e)
+        private void FormDrag(object sender, MouseEventArgs e)
         {
             ReleaseCapture();
             SendMessage(this.Handle, WM_SYSCOMMAND, SC_MOVE + HTCAPTION, 0); 
