@@ -17,7 +17,7 @@ namespace Maupdate
                 conn.Connect("localhost", 28571);
                 if (conn.Connected)
                 {
-                    conn.BeginReceive(Buffer, 0, Buffer.Length, SocketFlags.None, new AsyncCallback(onRecived), conn);
+                    conn.BeginReceive(Buffer, 0, Buffer.Length, SocketFlags.None, new AsyncCallback(onReceived), conn);
                     return true;
                 }
                 else
@@ -45,7 +45,7 @@ namespace Maupdate
             return true;
         }
 
-        public static void onRecived(IAsyncResult ar)
+        public static void onReceived(IAsyncResult ar)
         {
             int length = conn.EndReceive(ar);
             CallBackObject = null;
@@ -54,7 +54,7 @@ namespace Maupdate
                 CallBackObject = CallBack(Encoding.Default.GetString(Buffer, 0, length));
             }
             if (length > 0)
-                conn.BeginReceive(Buffer, 0, Buffer.Length, SocketFlags.None, new AsyncCallback(onRecived), conn);
+                conn.BeginReceive(Buffer, 0, Buffer.Length, SocketFlags.None, new AsyncCallback(onReceived), conn);
         }
         public static bool checkMalodyConnectStatus()
         {
